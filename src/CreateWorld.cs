@@ -1391,11 +1391,11 @@ public class CreateWorld : MonoBehaviour {
 		GameObject models = GameObject.Find ("models");
 		for (int i = models.transform.childCount - 1; i >= 0; i--) {
 			GameObject go = models.transform.GetChild (i).gameObject;
-			Furniture ft = go.GetComponent<Furniture> ();
+			Furniture f = go.GetComponent<Furniture> ();
 
 			// Only a visible piece can be replaced. Hidden ones are earlier replacements awaiting
 			// cleanup.
-			if (go.activeSelf && ft.ID == uuid) {
+			if (go.activeSelf && f.ID == uuid) {
 				gameObjectIsActive = go;
 				break;
 			}

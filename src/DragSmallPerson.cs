@@ -1,6 +1,5 @@
 using UnityEngine;
 using HedgehogTeam.EasyTouch;
-using RoomInfo;
 
 /// <summary>
 /// 小人拖拽

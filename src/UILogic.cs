@@ -254,6 +254,7 @@ public class UILogic : MonoBehaviour {
 		float animationTime = 0.5f;
 		float endY = 140;
 		string id = "hide";
+		HideUILayer(animationTime,endY,id);
 	}
 
 	void OnNotificationSHOW_UI_LAYER(NotifyEvent e)
@@ -261,7 +262,7 @@ public class UILogic : MonoBehaviour {
 		float animationTime = 0.5f;
 		float endY = 140;
 		string id = "show";
-
+		ShowUILayer(animationTime,endY,id);
 	}
 
 	void OnNotificationUNSELECT_ALL_FURNITURE(NotifyEvent e)
