@@ -30,7 +30,7 @@ namespace StandIn
 
 		public StandInServer(string dataFolder = null, int port = 0)
 		{
-			DataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "ServerData");
+			DataFolder = dataFolder ?? Path.Combine(AppContext.BaseDirectory, "Server", "data");
 			m_port = port;
 			m_routes = new Dictionary<string, Func<Dictionary<string, string>, JsonNode>>
 			{

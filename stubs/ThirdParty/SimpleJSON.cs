@@ -1,4 +1,6 @@
 // Stand-in for SimpleJSON (the JSON library is not here; System.Text.Json.Nodes holds the tree).
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace SimpleJSON
@@ -13,6 +15,8 @@ namespace SimpleJSON
 
 	public class JSONNode
 	{
+		// Text other than quotes, backslashes and control characters is written as it is.
+		static readonly JsonSerializerOptions writing = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		internal readonly JsonNode node;
 
 		internal JSONNode(JsonNode node)
@@ -35,7 +39,7 @@ namespace SimpleJSON
 
 		public override string ToString()
 		{
-			return node.ToJsonString();
+			return node.ToJsonString(writing);
 		}
 
 		public static implicit operator JSONNode(string s)
@@ -55,7 +59,7 @@ namespace SimpleJSON
 
 		public static implicit operator string(JSONNode n)
 		{
-			return n.node is JsonValue v && v.TryGetValue(out string s) ? s : n.node?.ToJsonString();
+			return n.node is JsonValue v && v.TryGetValue(out string s) ? s : n.node?.ToJsonString(writing);
 		}
 
 		public static bool operator ==(JSONNode a, string b)
