@@ -3,6 +3,7 @@ using System.IO;
 using com.cytevio.cy.jz.u3d;
 using StandIn;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The start: the stand-in server, the Android host's settings, the scene, then the frame loop.
@@ -52,8 +53,14 @@ public static class Program
 	/// <summary>Runs frames until the condition holds or the seconds have passed.</summary>
 	public static bool Run(float seconds, Func<bool> until = null)
 	{
+		GameObject world = GameObject.Find("CreateWorld");
+		Text tip = world ? world.GetComponent<CreateWorld>().ProgressTipLabel : null;
+		string shown = tip ? tip.text : null;
 		for (float t = 0; t < seconds; t += FrameTime) {
 			Engine.Step(FrameTime);
+			if (tip && tip.text != shown && tip.text.Length > 0)
+				Console.WriteLine("[" + tip.text + "]");
+			shown = tip ? tip.text : null;
 			if (until != null && until())
 				return true;
 		}
@@ -66,7 +73,7 @@ public static class Program
 		bool loaded = Run(args.Length > 1 ? float.Parse(args[1]) : 60, Loaded);
 		foreach (string layer in new string[] { "floors", "walls", "ceilings", "doors", "models" }) {
 			GameObject go = GameObject.Find(layer);
-			Debug.Log(layer + ": " + (go ? go.transform.childCount : 0));
+			Console.WriteLine(layer + ": " + (go ? go.transform.childCount : 0));
 		}
 		Server.Stop();
 		return loaded ? 0 : 1;

@@ -127,6 +127,11 @@ namespace UnityEngine
 
 		public static event LogCallback logMessageReceived;
 
+		static Application()
+		{
+			Engine.OnReset += () => logMessageReceived = null;
+		}
+
 		// Settable here (stub-only) so the start program and tests choose the folders.
 		public static string persistentDataPath { get; set; } = Path.Combine(dataRoot, "PersistentData");
 		public static string streamingAssetsPath { get; set; } = Path.Combine(dataRoot, "StreamingAssets");

@@ -1,0 +1,35 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LoadDesignTests
+{
+	[Fact]
+	public void SampleDesignBuildsRoomsWallsOpeningsAndFurniture()
+	{
+		Scene.LoadSample();
+		Scene.NoExceptions();
+		Assert.Contains("加载完成", Scene.Logs);
+		Assert.Equal(2, Scene.Find("floors").transform.childCount);
+		Assert.Equal(7, Scene.Find("walls").transform.childCount);
+		Assert.Equal(2, Scene.Find("doors").transform.childCount);
+		Assert.NotEmpty(Scene.Find("ceilings").GetComponentsInChildren<Light>());
+		Transform models = Scene.Find("models").transform;
+		Assert.Equal(2, models.childCount);
+		Furniture sofa = models.GetComponentsInChildren<Furniture>().Single(f => f.ItemNo == "a3f0c1d28f0a11e7b62200163e0e72dc");
+		// The design gives centimetres with plan y mirrored into scene z.
+		Assert.Equal(2f, sofa.transform.position.x, 2);
+		Assert.Equal(-2.2f, sofa.transform.position.z, 2);
+		Assert.NotNull(sofa.transform.Find("2D").GetComponent<SpriteRenderer>().sprite);
+	}
+
+	[Fact]
+	public void UnknownDesignEndsInTheNotFoundTip()
+	{
+		Scene.Load("00000000000000000000000000000000");
+		GameObject window = Scene.Find("Canvas").transform.Find("WarningWindow").gameObject;
+		Assert.True(Program.Run(5, () => window.activeSelf));
+		Assert.Equal("找不到该设计数据", window.transform.Find("text").GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal(0, Scene.Find("floors").transform.childCount);
+	}
+}
