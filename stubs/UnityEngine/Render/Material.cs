@@ -43,6 +43,7 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { m_props[name] = value; }
 		public Color GetColor(string name) { return m_props.TryGetValue(name, out object v) ? (Color)v : new Color(1, 1, 1, 1); }
 		public void SetFloat(string name, float value) { m_props[name] = value; }
+		public float GetFloat(string name) { return m_props.TryGetValue(name, out object v) ? (float)v : 0; }
 		public void SetTexture(string name, Texture value) { m_props[name] = value; }
 		public Texture GetTexture(string name) { return m_props.TryGetValue(name, out object v) ? (Texture)v : null; }
 	}
