@@ -369,7 +369,7 @@ namespace Fenbemex{
                 // URL.
                 if (mtllib.diffuseBitmapData != null) {
                     string assetNoTemp = SelfPlayerPrefs.GetInstance.GetString(itemName);
-                    Texture2D texture = TextureCache.GetInstance.GetModelTexture2D(assetNoTemp, "rawData", mtllib.diffuseBitmapData);
+                    Texture2D texture = TextureCache.GetInstance.GetModelTexture2D(assetNoTemp, mtllib.diffuseMapUrl, mtllib.diffuseBitmapData);
                     if (texture)
                         material.mainTexture = texture;
                 } else if (mtllib.diffuseMapUrl.Length > 0) {

@@ -27,16 +27,27 @@ namespace UnityEngine
 
 		public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
-		public int[] triangles { get { return (int[])tris.Clone(); } set { tris = (int[])value.Clone(); } }
+		public int[] triangles { get { return (int[])tris.Clone(); } set { tris = (int[])value.Clone(); subs = new int[] { 0 }; } }
 
-		// Sub-meshes are not kept apart (nothing reads them), so mergeSubMeshes changes nothing here.
+		// Start index in tris of each sub-mesh.
+		int[] subs = { 0 };
+
+		public int subMeshCount { get { return subs.Length; } }
+
+		public int[] GetTriangles(int submesh)
+		{
+			int end = submesh + 1 < subs.Length ? subs[submesh + 1] : tris.Length;
+			return tris[subs[submesh]..end];
+		}
+
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
 		{
 			List<Vector3> v = new List<Vector3>(), n = new List<Vector3>();
 			List<Vector2> t = new List<Vector2>();
-			List<int> all = new List<int>();
+			List<int> all = new List<int>(), starts = new List<int>();
 			foreach (CombineInstance c in combine)
 			{
+				starts.Add(all.Count);
 				foreach (int i in c.mesh.tris)
 					all.Add(i + v.Count);
 				foreach (Vector3 p in c.mesh.verts)
@@ -49,6 +60,7 @@ namespace UnityEngine
 			norms = n.Count == v.Count ? n.ToArray() : new Vector3[0];
 			uvs = t.Count == v.Count ? t.ToArray() : new Vector2[0];
 			tris = all.ToArray();
+			subs = mergeSubMeshes ? new int[] { 0 } : starts.ToArray();
 		}
 	}
 
