@@ -78,6 +78,15 @@ namespace UnityEngine
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 
+		// Stub-only: the box around these bounds' eight corners moved by m (local to world).
+		internal Bounds TransformedBy(Matrix4x4 m)
+		{
+			Bounds b = new Bounds(m.MultiplyPoint3x4(min), Vector3.zero);
+			for (int i = 1; i < 8; i++)
+				b.Encapsulate(m.MultiplyPoint3x4(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
+			return b;
+		}
+
 		public void Encapsulate(Vector3 point)
 		{
 			Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);

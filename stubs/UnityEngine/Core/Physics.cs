@@ -20,12 +20,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Bounds local = LocalBounds();
-				Matrix4x4 m = transform.localToWorldMatrix;
-				Bounds b = new Bounds(m.MultiplyPoint3x4(local.min), Vector3.zero);
-				for (int i = 1; i < 8; i++)
-					b.Encapsulate(m.MultiplyPoint3x4(new Vector3(i % 2 == 0 ? local.min.x : local.max.x, i / 2 % 2 == 0 ? local.min.y : local.max.y, i / 4 == 0 ? local.min.z : local.max.z)));
-				return b;
+				return LocalBounds().TransformedBy(transform.localToWorldMatrix);
 			}
 		}
 
