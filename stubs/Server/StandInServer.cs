@@ -124,7 +124,7 @@ namespace StandIn
 					// The API answers "not logged in" without a token, and "unknown error" when a route has nothing to give.
 					string token = headers.GetValueOrDefault("user-token", "");
 					JsonNode data = token.Length > 0 ? route(fields) : null;
-					JsonObject json = data != null ? new JsonObject { ["code"] = 0, ["data"] = data } : new JsonObject { ["code"] = token.Length > 0 ? 10009 : 10005 };
+					JsonObject json = data is JsonObject error && error.ContainsKey("code") ? error : data != null ? new JsonObject { ["code"] = 0, ["data"] = data } : new JsonObject { ["code"] = token.Length > 0 ? 10009 : 10005 };
 					answer = Encoding.UTF8.GetBytes(json.ToJsonString(s_json));
 				}
 				else if (uri.AbsolutePath.StartsWith("/deco/item/") && File.Exists(file))
@@ -152,8 +152,11 @@ namespace StandIn
 			return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : new JsonObject();
 		}
 
+		// An unknown design answers the error with the server's own message.
 		private JsonNode Save(Dictionary<string, string> q)
 		{
+			if (!File.Exists(Path.Combine(DataFolder, "designs", q["no"] + ".json")))
+				return new JsonObject { ["code"] = 11000, ["msg"] = "方案" + q["no"] + "不存在" };
 			lock (Saved)
 				Saved[q["no"]] = q["data"];
 			return new JsonObject { ["no"] = q["no"] };
