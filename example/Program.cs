@@ -59,6 +59,8 @@ public static class Program
 		string shown = tip ? tip.text : null;
 		for (float t = 0; t < seconds; t += FrameTime) {
 			Engine.Step(FrameTime);
+			// A little real time each frame, so that answers from the server can arrive.
+			System.Threading.Thread.Sleep(1);
 			if (tip && tip.text != shown && tip.text.Length > 0)
 				Console.WriteLine("[" + tip.text + "]");
 			shown = tip ? tip.text : null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using com.cytevio.cy.jz.u3d;
 using Fenbemex;
 using UnityEngine;
@@ -50,15 +49,6 @@ public class ModelsTests
 
 	static byte[] Shorts(params int[] s) { return s.SelectMany(i => BitConverter.GetBytes((short)i)).ToArray(); }
 
-	static bool Wait(Func<bool> until)
-	{
-		for (int i = 0; i < 500 && !until(); i++) {
-			Engine.Step(0.03f);
-			Thread.Sleep(10);
-		}
-		return until();
-	}
-
 	static SelfDefinedObjFormatAnalyzer Parse(string itemNo, byte[] bytes)
 	{
 		SelfDefinedObjFormatAnalyzer analyzer = new GameObject("model").AddComponent<SelfDefinedObjFormatAnalyzer>();
@@ -97,7 +87,7 @@ public class ModelsTests
 		Assert.Equal(new[] { 20, 4 }, mams.Select(m => m.vertexs.Length));
 		GameObject frame = analyzer.GenerateGameObject(mams[0]), wood = analyzer.GenerateGameObject(mams[1]);
 		Assert.Equal(12, frame.GetComponent<MeshFilter>().mesh.triangles.Length / 3 + wood.GetComponent<MeshFilter>().mesh.triangles.Length / 3);
-		Assert.True(Wait(() => logs.Any(l => l.StartsWith("替换纹理:"))), string.Join("\n", logs));
+		Assert.True(Program.Run(30, () => logs.Any(l => l.StartsWith("替换纹理:"))), string.Join("\n", logs));
 		Material frameMat = frame.GetComponent<MeshRenderer>().material, woodMat = wood.GetComponent<MeshRenderer>().material;
 		Assert.Equal(new Color(0x8b / 255f, 0x5a / 255f, 0x2b / 255f, 1), frameMat.color);
 		Assert.Equal("Standard", frameMat.shader.name);

@@ -35,19 +35,9 @@ public class SaveWarnTests
 	}
 
 	// Frames until the condition holds, giving the server's answers real time to come.
-	static bool Until(System.Func<bool> condition)
-	{
-		for (int i = 0; i < 500; i++) {
-			if (Program.Run(0.1f, condition))
-				return true;
-			System.Threading.Thread.Sleep(10);
-		}
-		return false;
-	}
-
 	static void WaitFor(string warning)
 	{
-		Assert.True(Until(() => Shown() == warning), "no warning " + warning + ", shown: " + Shown());
+		Assert.True(Program.Run(30, () => Shown() == warning), "no warning " + warning + ", shown: " + Shown());
 	}
 
 	[Fact]
@@ -127,7 +117,7 @@ public class SaveWarnTests
 		MoveSofa();
 		Scene.Logs.Clear();
 		CreateWorld.RefreshWorldAgain();
-		Assert.True(Until(() => Scene.Logs.Contains("加载完成")));
+		Assert.True(Program.Run(30, () => Scene.Logs.Contains("加载完成")));
 		Assert.Equal(2, Scene.Find("floors").transform.childCount);
 		Assert.Equal(2, Scene.Find("models").transform.childCount);
 		Assert.Equal(-2.2f, Piece(Sofa).transform.position.z, 2);
@@ -157,7 +147,7 @@ public class SaveWarnTests
 		NetManager.SendHttpRequest("/deco/item/detail/?no=x", null, d => called = true);
 		NetManager.SendHttpRequest("/deco/design/save/", new Dictionary<string, object> { ["no"] = "x1", ["data"] = "" }, d => called = true);
 		NetManager.SendHttpRequest("/nothing/", null, d => called = true);
-		Assert.True(Until(() => WarningManager.errors.Count == 4), string.Join(",", WarningManager.errors.Select(m => m.value)));
+		Assert.True(Program.Run(30, () => WarningManager.errors.Count == 4), string.Join(",", WarningManager.errors.Select(m => m.value)));
 		Assert.Equal(new[] { "未登陆", "未知错误", "方案x1不存在", "获取数据失败" }.OrderBy(s => s), WarningManager.errors.Select(m => m.value).OrderBy(s => s));
 		Assert.False(called);
 	}
