@@ -202,6 +202,8 @@ public static class SceneBuilder
 		listWindow.tableView_category1 = Table("category1", list.transform, ButtonCell(true));
 		listWindow.tableView_category2 = Table("category2", list.transform, ButtonCell(true));
 		listWindow.tableView_category3 = Table("category3", list.transform, ButtonCell(true));
+		listWindow.tableView_category2.GetComponent<RectTransform>().anchoredPosition = new Vector2(1136, 0);
+		listWindow.tableView_category3.GetComponent<RectTransform>().anchoredPosition = new Vector2(1136, 0);
 		listWindow.tableView_item = Table("items", list.transform, ItemCell());
 		UI("bg_emptyUI", listWindow.tableView_item.transform, 400, 600, typeof(Image)).SetActive(false);
 

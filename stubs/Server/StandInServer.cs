@@ -51,7 +51,7 @@ namespace StandIn
 		public string Start()
 		{
 			m_catalogue = JsonNode.Parse(File.ReadAllText(Path.Combine(DataFolder, "catalogue.json"))).AsObject();
-			m_items = m_catalogue["items"].AsArray().Select(Record).ToList();
+			m_items = m_catalogue["items"].AsArray().SelectMany(Copies).Select(Record).ToList();
 			m_categories = new Dictionary<int, (JsonNode, int)>();
 			AddCategory(m_catalogue["tree"], -1);
 			m_listener = new TcpListener(IPAddress.Loopback, m_port);
@@ -182,6 +182,21 @@ namespace StandIn
 		private JsonObject Find(string no)
 		{
 			return m_items.FirstOrDefault(r => (string)r["no"] == no);
+		}
+
+		// An item with "copies": n is listed n times, the copies numbered after it (enough items for several pages).
+		private static IEnumerable<JsonNode> Copies(JsonNode item)
+		{
+			JsonObject first = item.DeepClone().AsObject();
+			first.Remove("copies");
+			yield return first;
+			for (int i = 2; i <= ((int?)item["copies"] ?? 1); i++)
+			{
+				JsonNode copy = first.DeepClone();
+				copy["no"] = ((string)first["no"]).Substring(0, 30) + i.ToString("x2");
+				copy["name"] = (string)first["name"] + i;
+				yield return copy;
+			}
 		}
 
 		// An item record: the catalogue's default fields, the item's own, and its picture addresses.
