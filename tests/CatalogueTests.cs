@@ -52,16 +52,11 @@ public class CatalogueTests
 	{
 		string[] before = ItemNames();
 		Engine.Click(go);
-		Wait(() => !ItemNames().SequenceEqual(before));
+		Program.Run(30, () => !ItemNames().SequenceEqual(before));
 		Scene.Step(1);
 	}
 
 	// Frames until the condition holds, at least 5 ms apart so that loopback answers can come back.
-	static bool Wait(Func<bool> until)
-	{
-		return Program.Run(10, () => { Thread.Sleep(5); return until(); });
-	}
-
 	// For a tap that should change nothing: time for an answer to come back.
 	static void Settle()
 	{
@@ -78,7 +73,7 @@ public class CatalogueTests
 	{
 		Scene.LoadSample();
 		Engine.Click(Scene.Find("Canvas/tr/Btn_Furniture"));
-		Assert.True(Wait(() => Items().Count > 0));
+		Assert.True(Program.Run(30, () => Items().Count > 0));
 	}
 
 	static Furniture[] Pieces()
@@ -134,7 +129,7 @@ public class CatalogueTests
 		Assert.Equal(24, Items().Count);
 		UITableView table = Window("ItemListWindow").GetComponent<ItemListWindow>().tableView_item;
 		table.ScrollToEnd();
-		Assert.True(Wait(() => Items().Count == 30));
+		Assert.True(Program.Run(30, () => Items().Count == 30));
 		Assert.Equal(new[] { "方形茶几29", "方形茶几30" }, ItemNames().Skip(28));
 		table.ScrollToEnd();
 		Settle();
@@ -155,7 +150,7 @@ public class CatalogueTests
 		Assert.True(detail.gameObject.activeSelf);
 		Assert.Equal("名称：三人沙发", detail.Find("text_name").GetComponent<Text>().text);
 		Assert.Equal("尺寸：长85cm 宽200cm 高80cm", detail.Find("text_size").GetComponent<Text>().text);
-		Assert.True(Wait(() => img.sprite != null));
+		Assert.True(Program.Run(30, () => img.sprite != null));
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Preview/item/e71b9c4a8f0b11e7850100163e0e72dc/top.png")));
 		Engine.Click(detail.Find("btn_close").gameObject);
 		Assert.False(detail.gameObject.activeSelf);
@@ -164,7 +159,7 @@ public class CatalogueTests
 
 		Engine.Click(detail.Find("btn_apply").gameObject);
 		Assert.False(Window("ItemListWindow").gameObject.activeSelf);
-		Assert.True(Wait(() => Pieces().Length == 3));
+		Assert.True(Program.Run(30, () => Pieces().Length == 3));
 		Furniture added = Pieces().Single(f => f.ID != "m1" && f.ID != "m2");
 		Assert.Equal(Sofa, added.ItemNo);
 		Vector3 centre = Scene.Find("CameraController/2DEditCamera").transform.position;
@@ -181,7 +176,7 @@ public class CatalogueTests
 		Vector3 at = sofa.transform.position;
 		sofa.IsChosen = true;
 		Engine.Click(Scene.Find("Canvas/tm/Image/btn4"));
-		Assert.True(Wait(() => Items().Count > 0));
+		Assert.True(Program.Run(30, () => Items().Count > 0));
 		Scene.Step(1);
 		Assert.Equal(new[] { "三人沙发" }, ItemNames());
 		Assert.Equal("沙发", Window("ItemListWindow").GetComponent<ItemListWindow>().input_search.text);
@@ -192,7 +187,7 @@ public class CatalogueTests
 		Engine.Click(Items()[0].gameObject);
 		Scene.Step(0.1f);
 		Engine.Click(Window("ItemDetailWindow").Find("btn_apply").gameObject);
-		Assert.True(Wait(() => Pieces().Count(f => f.gameObject.activeSelf) == 2 && Pieces().Length == 3));
+		Assert.True(Program.Run(30, () => Pieces().Count(f => f.gameObject.activeSelf) == 2 && Pieces().Length == 3));
 		Furniture swapped = Pieces().Single(f => f.ID == "m1");
 		Assert.Equal(Table, swapped.ItemNo);
 		Assert.Equal(at.x, swapped.transform.position.x, 2);
@@ -211,7 +206,7 @@ public class CatalogueTests
 		Assert.False(Window("ItemListWindow").gameObject.activeSelf);
 		Assert.Equal(2, Scene.Find("models").transform.childCount);
 		NotifacitionCenter.GetInstance.PostNotification(new NotifyEvent(NotifyType.ADD_FURNITURE_TO_SCENE, new Dictionary<string, string> { ["itemNo"] = "" }, null));
-		Assert.True(Wait(() => Window("WarningWindow").gameObject.activeSelf));
+		Assert.True(Program.Run(30, () => Window("WarningWindow").gameObject.activeSelf));
 		Assert.Equal("找不到该物品", Window("WarningWindow").Find("text").GetComponent<Text>().text);
 		Assert.Equal(2, Scene.Find("models").transform.childCount);
 		Scene.NoExceptions();
