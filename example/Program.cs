@@ -32,6 +32,7 @@ public static class Program
 		Engine.Reset();
 		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 		WarningManager.errors.Clear();
+		CreateWorld.worldRoomFuncNameDic.Clear();
 		string data = Path.Combine(Path.GetTempPath(), "home-design-data");
 		Application.persistentDataPath = Path.Combine(data, "persistent");
 		Application.streamingAssetsPath = Path.Combine(data, "streaming");

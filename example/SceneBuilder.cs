@@ -95,11 +95,12 @@ public static class SceneBuilder
 		return h;
 	}
 
-	static void Ground(string name, string layer)
+	static GameObject Ground(string name, string layer)
 	{
 		GameObject g = Obj(name, null, typeof(BoxCollider));
 		g.layer = LayerMask.NameToLayer(layer);
 		g.GetComponent<BoxCollider>().size = new Vector3(10000, 0.01f, 10000);
+		return g;
 	}
 
 	/// <summary>Builds the scene inactive, sets the inspector fields, then switches it on.</summary>
@@ -118,7 +119,7 @@ public static class SceneBuilder
 		editCamera.SetActive(false);
 		GameObject mapCamera = Obj("MapCamera", cc.transform, typeof(Camera));
 		mapCamera.GetComponent<Camera>().orthographic = true;
-		mapCamera.GetComponent<Camera>().rect = new Rect(0.75f, 0.7f, 0.25f, 0.3f);
+		mapCamera.GetComponent<Camera>().rect = new Rect(0.03f, 0.7f, 0.25f, 0.25f);
 		mapCamera.transform.rotation = Quaternion.Euler(90, 0, 0);
 		mapCamera.SetActive(false);
 
@@ -133,6 +134,8 @@ public static class SceneBuilder
 
 		Ground("2DBigGround", "2DBigGround");
 		Ground("BigGround", "BigGround");
+		// The ground around the house, under the floors.
+		Ground("Ground", "Ground").transform.position = new Vector3(0, -1, 0);
 		Obj("Empty3D", null);
 
 		// The 2D editing decorations that Furniture moves onto the chosen piece.

@@ -56,6 +56,8 @@ public class CameraController : MonoBehaviour
 		m_worldCenter = new Vector3(float.Parse(_params["x"]), float.Parse(_params["y"]), float.Parse(_params["z"]));
 		m_worldSize = new Vector2(float.Parse(_params["width"]), float.Parse(_params["height"]));
 		LookOverlook();
+		//小地图镜头在世界中心正上方
+		transform.parent.Find("MapCamera").position = m_worldCenter + Vector3.up * 100;
 	}
 
 	void OnNotificationCONTROLMODE_CHANGE(NotifyEvent e)

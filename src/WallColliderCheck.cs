@@ -18,10 +18,10 @@ public class WallColliderCheck : MonoBehaviour
 		isOneFace = needOneFace;
 		m_mr = GetComponent<MeshRenderer>();
 		m_center = m_mr.bounds.center;
-		// A floor one metre along the normal puts the room on that side of the wall.
+		// A floor (not the ground outside) one metre along the normal puts the room on that side of the wall.
 		RaycastHit hit;
 		Ray ray = new Ray(m_center + normal + Vector3.up * 100, Vector3.down);
-		realVF = Physics.Raycast(ray, out hit, 200, LayerMask.GetMask("Ground")) ? -normal : normal;
+		realVF = Physics.Raycast(ray, out hit, 200, LayerMask.GetMask("Ground")) && hit.collider.name.StartsWith("floor-") ? -normal : normal;
 	}
 
 	public void AddChildDoor(GameObject door)
