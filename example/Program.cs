@@ -60,7 +60,7 @@ public static class Program
 		for (float t = 0; t < seconds; t += FrameTime) {
 			Engine.Step(FrameTime);
 			// A little real time each frame, so that answers from the server can arrive.
-			System.Threading.Thread.Sleep(1);
+			System.Threading.Thread.Sleep(2);
 			if (tip && tip.text != shown && tip.text.Length > 0)
 				Console.WriteLine("[" + tip.text + "]");
 			shown = tip ? tip.text : null;

@@ -56,7 +56,6 @@ public class CatalogueTests
 		Scene.Step(1);
 	}
 
-	// Frames until the condition holds, at least 5 ms apart so that loopback answers can come back.
 	// For a tap that should change nothing: time for an answer to come back.
 	static void Settle()
 	{
