@@ -92,6 +92,7 @@ public static class SceneBuilder
 	{
 		GameObject h = Obj(name, parent, typeof(SpriteRenderer), typeof(BoxCollider));
 		h.layer = LayerMask.NameToLayer("2DFurniture");
+		h.GetComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.2f);
 		return h;
 	}
 
@@ -115,6 +116,7 @@ public static class SceneBuilder
 		fps.SetActive(false);
 		GameObject editCamera = Obj("2DEditCamera", cc.transform, typeof(Camera));
 		editCamera.GetComponent<Camera>().orthographic = true;
+		editCamera.GetComponent<Camera>().depth = 1;
 		editCamera.SetActive(false);
 		GameObject mapCamera = Obj("MapCamera", cc.transform, typeof(Camera));
 		mapCamera.GetComponent<Camera>().orthographic = true;

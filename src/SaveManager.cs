@@ -131,7 +131,7 @@ public class SaveManager
         Dictionary<string, string> userinfo = new Dictionary<string, string>();//定义一个字典缓存数据，这个是规定好的
         // max_index is -1 when the history is empty.
         userinfo.Add("max_index", (m_steps.Count - 1).ToString());
-        userinfo.Add("now_index", m_nowStepIndex.ToString());
+        userinfo.Add("now_index", (m_nowStepIndex - 1).ToString());
         //发送通知
         NotifacitionCenter.GetInstance.PostNotification(new NotifyEvent(NotifyType.SAVE_MANAGER_STEP_INDEX_CHANGE, userinfo, this));
     }
@@ -254,9 +254,9 @@ public class SaveManager
     //向后（撤销）
     public void RecordStepBackward()
     {
-        // The index never drops below 1 here, so m_steps[0], the step seeded from the loaded
+        // The index never drops below 2 here, so m_steps[0], the step seeded from the loaded
         // scene, is never applied.
-        if (m_nowStepIndex <= 1)
+        if (m_nowStepIndex <= 2)
         {
             Debug.Log("已经是第一步了");
             return;
@@ -271,8 +271,8 @@ public class SaveManager
     //向前（重做）
     public void RecordStepForward()
     {
-        // Stops once the index reaches Count-1, so StepChange never reads past the end.
-        if (m_nowStepIndex >= (m_steps.Count - 1))
+        // Stops once the index reaches Count, so StepChange never reads past the end.
+        if (m_nowStepIndex >= m_steps.Count)
         {
             Debug.Log("已经是最后一步了");
             return;
@@ -286,7 +286,8 @@ public class SaveManager
 
     void StepChange()
     {
-        OneStep cur_step = m_steps[m_nowStepIndex];
+        // The index is the insertion point, so the state shown is the step before it.
+        OneStep cur_step = m_steps[m_nowStepIndex - 1];
 
         if (cur_step.savetype == SaveType.Furniture)
         {
@@ -313,7 +314,7 @@ public class SaveManager
             }
         }
 
-        if (m_nowStepIndex == 1)
+        if (m_nowStepIndex == 2)
         {
             NotifacitionCenter.GetInstance.PostNotification(new NotifyEvent(NotifyType.UNSELECT_ALL_FURNITURE, null, this));
         }
