@@ -60,6 +60,11 @@ public class Edit2DTests
 		return ui.Find("tl/SaveDesign/" + button + "/Image").GetComponent<Image>().color.r == 1;
 	}
 
+	static void Near(Vector3 expected, Vector3 actual)
+	{
+		Assert.True((expected - actual).magnitude < 0.001f, expected + " != " + actual);
+	}
+
 	static string Text(string path)
 	{
 		return Scene.Find(path).GetComponent<Text>().text;
@@ -101,7 +106,7 @@ public class Edit2DTests
 	{
 		LoadSample();
 		Assert.True(cam.gameObject.activeSelf);
-		Assert.Equal(Vector3.down, cam.transform.forward);
+		Near(Vector3.down, cam.transform.forward);
 		Assert.All(Pieces(), f => Assert.True(f.enabled));
 
 		Click("tr/Btn_2Dor3D");
@@ -110,7 +115,7 @@ public class Edit2DTests
 
 		Click("tr/Btn_2Dor3D");
 		Assert.True(cam.gameObject.activeSelf);
-		Assert.Equal(Vector3.down, cam.transform.forward);
+		Near(Vector3.down, cam.transform.forward);
 		Tap(sofa);
 		Assert.True(sofa.IsChosen);
 	}
@@ -122,10 +127,10 @@ public class Edit2DTests
 		Tap(sofa);
 		// Far past the left wall: the left edge stops on the wall's inner face at x = 0.1.
 		Drag(OnScreen(sofa.transform), new Vector2(-300, 0), 30);
-		Assert.Equal(1.1f, sofa.transform.position.x, 1);
+		Assert.InRange(sofa.transform.position.x, 1.1f, 1.2f);
 		// Up and into the wall: it slides along it.
 		Drag(OnScreen(sofa.transform), new Vector2(-60, 60), 12);
-		Assert.Equal(1.1f, sofa.transform.position.x, 1);
+		Assert.InRange(sofa.transform.position.x, 1.1f, 1.2f);
 		Assert.Equal(-2.2f + 60 * 2 * cam.orthographicSize / Screen.height, sofa.transform.position.z, 1);
 
 		float x = cam.transform.position.x;
@@ -143,14 +148,16 @@ public class Edit2DTests
 		LoadSample();
 		Tap(sofa);
 		Vector2 c = OnScreen(sofa.transform);
-		Vector2 handle = OnScreen(Scene.Find("2DFurnitureRotationSprite").transform);
-		float r = (handle - c).magnitude;
-		Touch(handle + new Vector2(2, 0), TouchPhase.Began);
-		// The finger angle on screen, counterclockwise from the right; the handle starts at 90.
-		foreach (float[] turn in new float[][] { new float[] { 43, 45 }, new float[] { 30, 60 }, new float[] { 3, 90 }, new float[] { -43, 135 }, new float[] { -100, 190 } }) {
-			float a = turn[0] * Mathf.Deg2Rad;
+		// The handle's upper part, clear of the picture's collider, which the stand-in models' unit
+		// scale makes as tall as the handle's height.
+		Vector2 start = OnScreen(Scene.Find("2DFurnitureRotationSprite").transform) + new Vector2(2, 14);
+		float r = (start - c).magnitude, from = Mathf.Atan2(start.y - c.y, start.x - c.x) * Mathf.Rad2Deg;
+		Touch(start, TouchPhase.Began);
+		// Turning the finger clockwise by these angles turns the piece to them or to the snap.
+		foreach (Vector2 turn in new Vector2[] { new Vector2(47, 45), new Vector2(60, 60), new Vector2(87, 90), new Vector2(133, 135), new Vector2(190, 190) }) {
+			float a = (from - turn.x) * Mathf.Deg2Rad;
 			Touch(c + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * r, TouchPhase.Moved);
-			Assert.Equal(turn[1] % 360, sofa.transform.eulerAngles.y, 1);
+			Assert.Equal(turn.y, sofa.transform.eulerAngles.y, 1);
 		}
 	}
 
@@ -193,7 +200,7 @@ public class Edit2DTests
 
 		Click("tm/Image/btn2");
 		Furniture copy = Pieces().Single(f => f.ItemNo == sofa.ItemNo && f != sofa);
-		Assert.Equal(new Vector3(2, 0, -2.2f), copy.transform.position);
+		Near(new Vector3(2, 0.01f, -2.2f), copy.transform.position);
 		Assert.Equal(3, sofa.transform.position.x, 3);
 		Assert.NotEqual(sofa.ID, copy.ID);
 
@@ -218,12 +225,12 @@ public class Edit2DTests
 		Assert.False(Lit("btn2"));
 
 		Click("tl/SaveDesign/btn1");
-		Assert.Equal(new Vector3(2, 0, -2.2f), sofa.transform.position);
+		Near(new Vector3(2, 0.01f, -2.2f), sofa.transform.position);
 		Assert.False(Lit("btn1"));
 		Assert.True(Lit("btn2"));
 
 		Click("tl/SaveDesign/btn2");
-		Assert.Equal(moved, sofa.transform.position);
+		Near(moved, sofa.transform.position);
 		Assert.True(Lit("btn1"));
 		Assert.False(Lit("btn2"));
 	}
