@@ -41,20 +41,20 @@ namespace UnityEngine
 			updaters.Remove(update);
 		}
 
-		// One frame: queued actions, Start, FixedUpdate, Update, coroutines, Invoke timers, updaters, LateUpdate, destruction.
+		// One frame: Start, queued actions (answers arrive after Start, as in Unity's Update), FixedUpdate, Update, coroutines, Invoke timers, updaters, LateUpdate, destruction.
 		public static void Step(float dt)
 		{
 			Time.deltaTime = dt;
 			Time.time += dt;
 			Time.frameCount++;
-			while (queue.TryDequeue(out Action action))
-				Guard(action);
 			foreach (MonoBehaviour b in behaviours.ToArray())
 				if (b.isActiveAndEnabled && !b.started)
 				{
 					b.started = true;
 					b.Call("Start");
 				}
+			while (queue.TryDequeue(out Action action))
+				Guard(action);
 			Send("FixedUpdate");
 			Send("Update");
 			foreach (Coroutine c in coroutines.ToArray())
