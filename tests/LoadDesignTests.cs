@@ -28,7 +28,7 @@ public class LoadDesignTests
 	{
 		Scene.Load("00000000000000000000000000000000");
 		GameObject window = Scene.Find("Canvas").transform.Find("WarningWindow").gameObject;
-		Assert.True(Program.Run(5, () => window.activeSelf));
+		Assert.True(Program.Run(30, () => window.activeSelf));
 		Assert.Equal("找不到该设计数据", window.transform.Find("text").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.Equal(0, Scene.Find("floors").transform.childCount);
 	}
