@@ -363,9 +363,9 @@ public class Furniture : MonoBehaviour {
                         if(distance < minDistance){
                             t.gameObject.SetActive(false);  
                         } else {
+                            t.gameObject.SetActive(true);
                             t.GetComponent<RectTransform>().sizeDelta = new Vector2(distance, 1f);
                             t.GetComponentInChildren<Text>().text = string.Format("{0:f2}m", distance);
-                            t.gameObject.SetActive(true);
                         }
                     } else {
                         t.gameObject.SetActive(false);
@@ -398,9 +398,9 @@ public class Furniture : MonoBehaviour {
                         if(distance < minDistance){
                             t.gameObject.SetActive(false);  
                         } else {
+                            t.gameObject.SetActive(true);
                             t.GetComponent<RectTransform>().sizeDelta = new Vector2(distance, 1f);
                             t.GetComponentInChildren<Text>().text = string.Format("{0:f2}m", distance);
-                            t.gameObject.SetActive(true);
                         }
                     } else {
                         t.gameObject.SetActive(false);
@@ -468,7 +468,7 @@ public class Furniture : MonoBehaviour {
                 // is handled separately and the x < 0 branch below restores the left half-plane.
                 // The sign is flipped because screen y points up while a positive Euler y turns
                 // clockwise seen from above.
-                float angle = vv.x == 0 ? (vv.y >= 0 ? Mathf.PI : 3 * Mathf.PI) : Mathf.Atan (vv.y / vv.x);
+                float angle = vv.x == 0 ? (vv.y >= 0 ? Mathf.PI / 2 : -Mathf.PI / 2) : Mathf.Atan (vv.y / vv.x);
                 if (vv.x < 0) {
                     angle = Mathf.PI - angle;
                 } else {
@@ -522,7 +522,7 @@ public class Furniture : MonoBehaviour {
             } else if (gesture.pickedObject == m_rotationSprite) {   //rotation
                 Vector3 v = m_2dEditCamera.WorldToScreenPoint (m_obj2d.transform.position);
                 Vector2 a = gesture.position - new Vector2 (v.x, v.y);
-                float angle = a.x == 0 ? (a.y >= 0 ? Mathf.PI : 3 * Mathf.PI) : Mathf.Atan (a.y / a.x);
+                float angle = a.x == 0 ? (a.y >= 0 ? Mathf.PI / 2 : -Mathf.PI / 2) : Mathf.Atan (a.y / a.x);
                 if (a.x < 0) {
                     angle = Mathf.PI - angle;
                 } else {

@@ -132,6 +132,11 @@ public class Edit2DTests
 		Drag(OnScreen(sofa.transform), new Vector2(-60, 60), 12);
 		Assert.InRange(sofa.transform.position.x, 1.1f, 1.2f);
 		Assert.Equal(-2.2f + 60 * 2 * cam.orthographicSize / Screen.height, sofa.transform.position.z, 1);
+		// Pulled back from the wall, the left ruler that the wall hid shows again.
+		Assert.Null(Scene.Find("2DFurnitureDistanceSprite/Canvas-leftLine"));
+		Drag(OnScreen(sofa.transform), new Vector2(100, 0));
+		Assert.Equal((sofa.transform.position.x - 1.1f).ToString("f2") + "m", Text("2DFurnitureDistanceSprite/Canvas-leftLine/value"));
+		Assert.Equal((2.94f - sofa.transform.position.x).ToString("f2") + "m", Text("2DFurnitureDistanceSprite/Canvas-rightLine/value"));
 
 		float x = cam.transform.position.x;
 		Vector2 p = OnScreen(sofa.transform);
@@ -140,6 +145,10 @@ public class Edit2DTests
 		Scene.Step(0.5f);
 		Assert.True(cam.transform.position.x < x - 0.5f);
 		Touch(new Vector2(50, p.y), TouchPhase.Ended);
+
+		Tap(Pieces().Single(f => f != sofa));
+		Assert.Equal(new Vector2(0, -45), ui.Find("tm/Image").GetComponent<RectTransform>().anchoredPosition);
+		Scene.NoExceptions();
 	}
 
 	[Fact]
@@ -148,17 +157,21 @@ public class Edit2DTests
 		LoadSample();
 		Tap(sofa);
 		Vector2 c = OnScreen(sofa.transform);
-		// The handle's upper part, clear of the picture's collider, which the stand-in models' unit
-		// scale makes as tall as the handle's height.
-		Vector2 start = OnScreen(Scene.Find("2DFurnitureRotationSprite").transform) + new Vector2(2, 14);
+		// The handle's upper part, straight above the centre and clear of the picture's collider,
+		// which the stand-in models' unit scale makes as tall as the handle's height.
+		Vector2 start = OnScreen(Scene.Find("2DFurnitureRotationSprite").transform) + new Vector2(0, 14);
+		Assert.Equal(c.x, start.x);
 		float r = (start - c).magnitude, from = Mathf.Atan2(start.y - c.y, start.x - c.x) * Mathf.Rad2Deg;
 		Touch(start, TouchPhase.Began);
 		// Turning the finger clockwise by these angles turns the piece to them or to the snap.
-		foreach (Vector2 turn in new Vector2[] { new Vector2(47, 45), new Vector2(60, 60), new Vector2(87, 90), new Vector2(133, 135), new Vector2(190, 190) }) {
+		foreach (Vector2 turn in new Vector2[] { new Vector2(20, 20), new Vector2(47, 45), new Vector2(60, 60), new Vector2(87, 90), new Vector2(133, 135), new Vector2(190, 190) }) {
 			float a = (from - turn.x) * Mathf.Deg2Rad;
 			Touch(c + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * r, TouchPhase.Moved);
 			Assert.Equal(turn.y, sofa.transform.eulerAngles.y, 1);
 		}
+		// Straight below the picture's centre: half a turn.
+		Touch(new Vector2(OnScreen(sofa.transform.Find("2D")).x, c.y - r), TouchPhase.Moved);
+		Assert.Equal(180, sofa.transform.eulerAngles.y, 1);
 	}
 
 	[Fact]
