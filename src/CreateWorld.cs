@@ -425,13 +425,13 @@ public class CreateWorld : MonoBehaviour {
 			for (int j = 0; j < models.transform.childCount; j++) {
 				GameObject go = models.transform.GetChild (j).gameObject;
 				Furniture ft = go.GetComponent<Furniture> ();
-				if (ft.ItemNo == ID) {
+				if (go.activeSelf && ft.ItemNo == ID) {
 					isFind = true;
 					break;
 				}
 			}
 
-			if (!isFind) {
+			if (isFind) {
 				useJsonDatas.RemoveAt (i);
 			}
 		}
@@ -463,6 +463,7 @@ public class CreateWorld : MonoBehaviour {
 
 	//加载 - 重刷一次当前世界的配置
 	public static void RefreshWorldAgain(){
+		NotifacitionCenter.GetInstance.PostNotification (new NotifyEvent (NotifyType.UNSELECT_ALL_FURNITURE, null, thiz));
 		thiz.RefreshWorld (CreateWorld.worldID);
 	}
 

@@ -693,6 +693,7 @@ public class UILogic : MonoBehaviour {
 	{
 		Debug.Log("确认保存方案");
 		OnButtonClick_save(null);
+		action.Invoke(true);
 	}
 
 	void OnButtonClick_overlook(GameObject go)
@@ -1118,6 +1119,7 @@ public class UILogic : MonoBehaviour {
 	private void SaveDesignSuccess(string newjson)
 	{
 		WarningManager.errors.Add(new WarningModel("保存成功",null,null,1));
+		CreateWorld.worldJsonString = newjson;
 		SaveManager.GetInstance.RecordFirstStepByJson(JsonMapper.ToObject(newjson));
 		
 		

@@ -61,6 +61,24 @@ public class SaveWarnTests
 		Assert.Equal(1, SaveManager.GetInstance.GetNowMaxStepCount());
 		Assert.Equal(1, Scene.Find("models").transform.childCount);
 		Assert.False(Scene.Find("CreateWorld").GetComponent<CreateWorld>().modelCache.ContainsKey(Bed));
+
+		// A copy of the sofa, the sofa deleted, a second save: neither deleted piece is sent, and
+		// the copy keeps the item's model and picture.
+		Piece(Sofa).IsChosen = true;
+		Engine.Click(UI("tm/Image/btn2"));
+		Furniture m1 = Scene.Find("models").GetComponentsInChildren<Furniture>().Single(f => f.ID == "m1");
+		Furniture copy = Scene.Find("models").GetComponentsInChildren<Furniture>().Single(f => f.ID != "m1");
+		Engine.Click(UI("tm/Image/btn1"));
+		WaitFor("是否确定删除该家具? ");
+		Engine.Click(UI("WarningWindow/btn_ok"));
+		Scene.Step(0.5f);
+		Assert.False(m1.gameObject.activeSelf);
+		Engine.Click(UI("tl/SaveDesign/btn3"));
+		WaitFor("保存成功");
+		models = JsonNode.Parse(DES.Decrypt(Program.Server.Saved[Program.SampleDesign]))["models"].AsArray();
+		Assert.Equal(copy.ID, (string)Assert.Single(models)["name"]);
+		Assert.True(Scene.Find("CreateWorld").GetComponent<CreateWorld>().modelCache.ContainsKey(Sofa));
+		Assert.True(copy.transform.Find("2D").GetComponent<SpriteRenderer>().sprite.texture);
 		Scene.NoExceptions();
 	}
 
@@ -91,6 +109,20 @@ public class SaveWarnTests
 	}
 
 	[Fact]
+	public void BackThenSaveSavesAndTellsTheHost()
+	{
+		Scene.LoadSample();
+		MoveSofa();
+		Engine.Click(UI("tr/Btn_Back"));
+		WaitFor("是否将更改保存到方案中？");
+		Engine.Click(UI("WarningWindow/btn_ok"));
+		Assert.True(Program.Run(30, () => U3dActivity.ButtonActions.Count > 0 && Program.Server.Saved.Count > 0));
+		Assert.Equal(new[] { "Back To Main" }, U3dActivity.ButtonActions);
+		Assert.Contains("\"x\":150", DES.Decrypt(Program.Server.Saved[Program.SampleDesign]));
+		Scene.NoExceptions();
+	}
+
+	[Fact]
 	public void LowMemoryClosesPopupsClearsTheWorldAndLeaves()
 	{
 		Scene.LoadSample();
@@ -111,16 +143,22 @@ public class SaveWarnTests
 	}
 
 	[Fact]
-	public void ReloadRebuildsTheCurrentDesign()
+	public void ReloadWithAPieceSelectedRebuildsTheSavedDesign()
 	{
 		Scene.LoadSample();
 		MoveSofa();
+		Engine.Click(UI("tl/SaveDesign/btn3"));
+		WaitFor("保存成功");
+		Piece(Sofa).transform.position = new Vector3(2, 0.01f, -2.2f);
+		Piece(Sofa).IsChosen = true;
 		Scene.Logs.Clear();
 		CreateWorld.RefreshWorldAgain();
 		Assert.True(Program.Run(30, () => Scene.Logs.Contains("加载完成")));
 		Assert.Equal(2, Scene.Find("floors").transform.childCount);
+		Assert.Equal(7, Scene.Find("walls").transform.childCount);
+		Assert.Equal(2, Scene.Find("doors").transform.childCount);
 		Assert.Equal(2, Scene.Find("models").transform.childCount);
-		Assert.Equal(-2.2f, Piece(Sofa).transform.position.z, 2);
+		Assert.Equal(-1.8f, Piece(Sofa).transform.position.z, 2);
 		Assert.Equal(1, SaveManager.GetInstance.GetNowMaxStepCount());
 		Scene.NoExceptions();
 	}

@@ -12,6 +12,7 @@ public static class Scene
 	public static void Load(string designId)
 	{
 		Program.Load(designId);
+		Program.Server.Saved.Clear();
 		Logs.Clear();
 		Application.logMessageReceived += (text, trace, type) => Logs.Add(type == LogType.Exception ? "Exception: " + text : text);
 	}

@@ -2,9 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -146,8 +148,12 @@ namespace StandIn
 			}
 		}
 
+		// The last saved design, else the design's file.
 		private JsonNode Design(Dictionary<string, string> q)
 		{
+			lock (Saved)
+				if (Saved.TryGetValue(q["no"], out string saved))
+					return JsonNode.Parse(Decrypt(saved));
 			string file = Path.Combine(DataFolder, "designs", q["no"] + ".json");
 			return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : new JsonObject();
 		}
@@ -160,6 +166,18 @@ namespace StandIn
 			lock (Saved)
 				Saved[q["no"]] = q["data"];
 			return new JsonObject { ["no"] = q["no"] };
+		}
+
+		// Reads posted design data as the save protocol writes it: base64 of DES-CBC (the app's key and IV) over zlib.
+		private static string Decrypt(string data)
+		{
+			using (DES des = DES.Create())
+			{
+				des.Key = Encoding.ASCII.GetBytes("DES_KEY_PLACEHOLDER".Substring(0, 8));
+				byte[] zlib = des.DecryptCbc(Convert.FromBase64String(data), Encoding.ASCII.GetBytes("DES_IV_PLACEHOLDER".Substring(0, 8)));
+				using (StreamReader reader = new StreamReader(new ZLibStream(new MemoryStream(zlib), CompressionMode.Decompress)))
+					return reader.ReadToEnd();
+			}
 		}
 
 		private JsonNode CategoryOf(Dictionary<string, string> q)
