@@ -210,6 +210,7 @@ public static class SceneBuilder
 		listWindow.tableView_category2.GetComponent<RectTransform>().anchoredPosition = new Vector2(1136, 0);
 		listWindow.tableView_category3.GetComponent<RectTransform>().anchoredPosition = new Vector2(1136, 0);
 		listWindow.tableView_item = Table("items", list.transform, ItemCell());
+		listWindow.tableView_item.gameObject.AddComponent<ScrollRect>();
 		UI("bg_emptyUI", listWindow.tableView_item.transform, 400, 600, typeof(Image)).SetActive(false);
 
 		GameObject detail = Window("ItemDetailWindow", canvas.transform);

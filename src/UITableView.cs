@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 
@@ -13,6 +14,22 @@ public class UITableView : MonoBehaviour
 	private List<object> m_data = new List<object>();
 	private List<GameObject> m_cells = new List<GameObject>();
 
+	void Start()
+	{
+		//滑动到底部时通知onBottom
+		ScrollRect scroll = GetComponent<ScrollRect>();
+		if (scroll != null)
+		{
+			scroll.onValueChanged.AddListener((Vector2 position) =>
+			{
+				if (position.y <= 0)
+				{
+					ScrollToEnd();
+				}
+			});
+		}
+	}
+
 	public void SetDelegate(Action<int, GameObject, object> onCell, Action<int, GameObject, object> onClick, Action<int, object> onBottom)
 	{
 		m_onCell = onCell;
@@ -26,6 +43,10 @@ public class UITableView : MonoBehaviour
 	public void RefreshView(List<object> data, bool reset, int startIndex = 0)
 	{
 		int from = reset ? 0 : startIndex;
+		if (reset && GetComponent<ScrollRect>() != null)
+		{
+			GetComponent<ScrollRect>().verticalNormalizedPosition = 1;
+		}
 		for (int i = from; i < m_cells.Count; i++)
 		{
 			Destroy(m_cells[i]);

@@ -126,13 +126,18 @@ public class CatalogueTests
 		Pick("category2", "客厅");
 		Pick("category3", "茶几");
 		Assert.Equal(24, Items().Count);
-		UITableView table = Window("ItemListWindow").GetComponent<ItemListWindow>().tableView_item;
-		table.ScrollToEnd();
+		ScrollRect scroll = Window("ItemListWindow").Find("items").GetComponent<ScrollRect>();
+		scroll.verticalNormalizedPosition = 0;
 		Assert.True(Program.Run(30, () => Items().Count == 30));
 		Assert.Equal(new[] { "方形茶几29", "方形茶几30" }, ItemNames().Skip(28));
-		table.ScrollToEnd();
+		// Up and down to the end again: the page after the last one adds nothing.
+		scroll.verticalNormalizedPosition = 0.5f;
+		scroll.verticalNormalizedPosition = 0;
 		Settle();
+		Assert.Equal(2, Scene.Logs.Count(l => l.StartsWith("物品列表到底了")));
 		Assert.Equal(8, Cells("items").Count);
+		Pick("category3", "沙发");
+		Assert.Equal(1, scroll.verticalNormalizedPosition);
 		Scene.NoExceptions();
 	}
 
