@@ -66,8 +66,9 @@ public class ItemDetailWindow : MonoBehaviour
 					ItemManager.GetInstance.RecordItem(record);
 
 					// The item is read back by the requested number, so nothing is shown if the
-					// returned record was stored under another number.
-					if (ItemManager.GetInstance.GetItem(itemNo) != null)
+					// returned record was stored under another number, or if the window has since
+					// been opened for another item.
+					if (itemNo == m_itemNo && ItemManager.GetInstance.GetItem(itemNo) != null)
 					{
 						ItemManager.ItemDetailData item = (ItemManager.ItemDetailData)ItemManager.GetInstance.GetItem(itemNo);
 						LoadData(item);
