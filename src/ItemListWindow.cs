@@ -48,12 +48,12 @@ public class ItemListWindow : MonoBehaviour
             return; // 已经到达指定位置,忽略相同的指令
         }
 
-        // A running tween with the same id is left alone. One with the id "immidiatly" is killed
-        // so the new slide starts from where the image is now. Tweens with any other id are not
-        // killed and keep running next to the new one.
+        // A running tween with the same id is left alone, unless the id is "immidiatly". One with
+        // the id "immidiatly" is killed so the new slide starts from where the image is now.
+        // Tweens with any other id are not killed and keep running next to the new one.
         if (m_tweener_dic.ContainsKey(image) && m_tweener_dic[image].IsActive())
         {
-            if ((string)m_tweener_dic[image].id == id)
+            if ((string)m_tweener_dic[image].id == id && id != "immidiatly")
             {
                 return; // 正在同一个tween中,忽略tween指令
             }
@@ -585,8 +585,8 @@ public class ItemListWindow : MonoBehaviour
                 }
                 if (input_content.Length > 0)
                 {
-                    // The query is wrapped in quotes and not URL-escaped.
-                    paramater = string.Format("http://api.furnish.example/deco/item/search/?start_index={0}&count={1}&query=\"{2}\"", startIndex, count, input_content);
+                    // The query is wrapped in quotes and URL-escaped.
+                    paramater = string.Format("http://api.furnish.example/deco/item/search/?start_index={0}&count={1}&query=\"{2}\"", startIndex, count, Uri.EscapeDataString(input_content));
                 }
             }
         }
@@ -764,7 +764,7 @@ public class ItemListWindow : MonoBehaviour
         m_nowSelect_category1 = -4;
         m_nowSelect_category2 = -1;
         m_nowSelect_category3 = -1;
-        string paramater = string.Format("http://api.furnish.example/deco/item/search/?start_index={0}&count={1}&query=\"{2}\"", startIndex, count, input_content);
+        string paramater = string.Format("http://api.furnish.example/deco/item/search/?start_index={0}&count={1}&query=\"{2}\"", startIndex, count, Uri.EscapeDataString(input_content));
         NetManager.SendHttpRequest(paramater, null, (NetManager.HttpData httpData) =>
         {
             JsonData tempJsonData = JsonMapper.ToObject(httpData.resp.DataAsText);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -99,6 +100,17 @@ public class CatalogueTests
 	}
 
 	[Fact]
+	public void HidingTheColumnsWhileTheySlideInHidesThem()
+	{
+		OpenCatalogue();
+		Engine.Click(Cells("category1").First(c => c.transform.Find("Button/Text").GetComponent<Text>().text == "家具"));
+		Scene.Step(0.2f);
+		Engine.Click(Window("ItemListWindow").Find("btn_hideCategory").gameObject);
+		Scene.Step(1);
+		Assert.Equal(1136f, SlidX("category2"));
+	}
+
+	[Fact]
 	public void FavouritesOwnModelsAndSearchAskTheirAddresses()
 	{
 		OpenCatalogue();
@@ -115,6 +127,9 @@ public class CatalogueTests
 		search.text = "床";
 		Click(Window("ItemListWindow").Find("btn_search").gameObject);
 		Assert.Equal(new[] { "双人床" }, ItemNames());
+		search.text = "沙发&床";
+		Click(Window("ItemListWindow").Find("btn_search").gameObject);
+		Assert.Empty(ItemNames());
 		Scene.NoExceptions();
 	}
 
@@ -169,6 +184,23 @@ public class CatalogueTests
 		Vector3 centre = Scene.Find("CameraController/2DEditCamera").transform.position;
 		Assert.Equal(centre.x, added.transform.position.x, 2);
 		Assert.Equal(centre.z, added.transform.position.z, 2);
+		Scene.NoExceptions();
+	}
+
+	[Fact]
+	public void ALateDetailAnswerLeavesTheItemShownSince()
+	{
+		OpenCatalogue();
+		Pick("category1", "我的收藏");
+		string table30 = Table.Substring(0, 30) + "1e";
+		((Dictionary<string, ItemManager.ItemDetailData>)typeof(ItemManager).GetField("m_items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ItemManager.GetInstance)).Remove(table30);
+		Transform detail = Window("ItemDetailWindow");
+		PopupManager.ShowWindow("ItemDetailWindow", table30, "true");
+		Engine.Click(detail.Find("btn_close").gameObject);
+		Engine.Click(Items()[0].gameObject);
+		Assert.True(Program.Run(30, () => ItemManager.GetInstance.GetItem(table30) != null));
+		Scene.Step(0.1f);
+		Assert.Equal("名称：三人沙发", detail.Find("text_name").GetComponent<Text>().text);
 		Scene.NoExceptions();
 	}
 
