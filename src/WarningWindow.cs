@@ -23,6 +23,8 @@ public class WarningWindow : MonoBehaviour
     /// </summary>
     public void active(WarningModel value)
     {
+        // A close still pending from an earlier showing would hide this one.
+        CancelInvoke("close");
         this.text.text = value.value;
         this.result = value.result;
         this.result2 = value.result2;

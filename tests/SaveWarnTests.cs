@@ -129,11 +129,14 @@ public class SaveWarnTests
 		Engine.Click(UI("tr/Btn_Furniture"));
 		Scene.Step(1);
 		Assert.True(UI("ItemListWindow").activeSelf);
+		WarningManager.errors.Add(new WarningModel("保存成功", null, null, 1));
+		WaitFor("保存成功");
 		Scene.Find("CreateWorld").GetComponent<CreateWorld>().OnNotificationLowMemoryWarning();
 		WaitFor("内存不足！");
 		Assert.False(UI("ItemListWindow").activeSelf);
 		Assert.False(UI("WarningWindow/btn_cancel").activeSelf);
 		Scene.Step(1);
+		Assert.Equal("内存不足！", Shown());
 		Assert.Equal(0, Scene.Find("models").transform.childCount);
 		Assert.Empty(U3dActivity.ButtonActions);
 		Engine.Click(UI("WarningWindow/btn_ok"));
