@@ -633,10 +633,12 @@ public class Furniture : MonoBehaviour {
 
     private void EasyTouch_On_DragEnd (Gesture gesture) {
         // Cleared before the checks below, so a drag always ends even when the rest is skipped.
+        // Only a drag that acted on this piece records a step.
+        bool wasSelect = isSelect;
         isSelect = false;
         NotifacitionCenter.GetInstance.PostNotification (new NotifyEvent (NotifyType.SHOW_UI_LAYER, null, this));
 
-        if (!IsChosen) {
+        if (!IsChosen || !wasSelect) {
             return;
         }
         if (m_obj2d == null) {
@@ -768,16 +770,17 @@ public class Furniture : MonoBehaviour {
             Vector2 vAB = AEnd - AStart;
             Vector2 v1 = new Vector2(pos.x, pos.z) - AStart;
             // Projects the point onto the wall line. The projection is clamped to the wall length
-            // only at the far end; the projection below is done the same way.
+            // only past the far end, not behind the start; the projection below is done the same
+            // way.
             Vector2 p1 = vAB * ((v1.x * vAB.x + v1.y * vAB.y) / (vAB.x * vAB.x + vAB.y * vAB.y));
-            if(p1.magnitude > vAB.magnitude){
+            if(p1.magnitude > vAB.magnitude && (v1.x * vAB.x + v1.y * vAB.y) > 0){
                 p1 = vAB;
             }
             Vector2 footPoint = AStart + p1;
 
             v1 = new Vector2(targetPos.x, targetPos.z) - AStart;
             p1 = vAB * ((v1.x * vAB.x + v1.y * vAB.y) / (vAB.x * vAB.x + vAB.y * vAB.y));
-            if(p1.magnitude > vAB.magnitude){
+            if(p1.magnitude > vAB.magnitude && (v1.x * vAB.x + v1.y * vAB.y) > 0){
                 p1 = vAB;
             }
             Vector2 targetWallFootPoint = AStart + p1;
