@@ -409,13 +409,15 @@ public class PolygonBoundary : MonoBehaviour
                         continue;
                     }
 
-                    if (CreateWorld.IsPolygonBAllInPolygonA(this._polygons[index], this._polygons[i]))
+                    if (CreateWorld.IsPolygonBAllInPolygonA(this._polygons[index], this._polygons[i]) && !spanPolygon.Contains(i))
                     {
                         spanPolygon.Add(i);
                     }
                 }
             }
 
+            // Removed from the highest index down, so each removal leaves the lower ones in place.
+            spanPolygon.Sort();
             while (spanPolygon.Count > 0)
             {
                 this.removePolygon(spanPolygon[spanPolygon.Count - 1]);
