@@ -34,6 +34,11 @@ public sealed class Demo : MonoBehaviour
 		_l.init(tick, complete, LuaSvrFlag.LSF_BASIC);
 	}
 
+	void OnDestroy()
+	{
+		Application.logMessageReceived -= log;
+	}
+
 	void log(string cond, string trace, LogType lt) {
 		UnityEngine.Debug.Log(cond);
 	}
