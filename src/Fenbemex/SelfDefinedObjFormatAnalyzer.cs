@@ -135,7 +135,20 @@ namespace Fenbemex{
 
                 numPreviousVertices += vo.GetNumVertices();
             }
-            return "" + vertices + uvs + faceVectorIndices;
+            // OBJ indices start at 1; faces name UVs too when every vertex has one.
+            System.Text.StringBuilder obj = new System.Text.StringBuilder();
+            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+            for (int i = 0; i + 2 < vertices.Count; i += 3) {
+                obj.AppendFormat(invariant, "v {0} {1} {2}\n", vertices[i], vertices[i + 1], vertices[i + 2]);
+            }
+            for (int i = 0; i + 1 < uvs.Count; i += 2) {
+                obj.AppendFormat(invariant, "vt {0} {1}\n", uvs[i], uvs[i + 1]);
+            }
+            string face = uvs.Count / 2 == numPreviousVertices ? "f {0}/{0} {1}/{1} {2}/{2}\n" : "f {0} {1} {2}\n";
+            for (int i = 0; i + 2 < faceVectorIndices.Count; i += 3) {
+                obj.AppendFormat(face, faceVectorIndices[i] + 1, faceVectorIndices[i + 1] + 1, faceVectorIndices[i + 2] + 1);
+            }
+            return obj.ToString();
         }
 
 
@@ -232,10 +245,10 @@ namespace Fenbemex{
 
         //读取三角形面
         private void ParseFace(int dataSize) {
-            // Indices are 2-byte shorts, so a face chunk of 12 data bytes gives 6 indices, i.e. 2
-            // triangles; an odd trailing byte is skipped.
+            // Indices are 2-byte unsigned shorts, so a face chunk of 12 data bytes gives 6 indices,
+            // i.e. 2 triangles; an odd trailing byte is skipped.
             for (int i = 0; i < dataSize / 2; i++) {
-                currentObject.indices.Add(data.ReadShort());
+                currentObject.indices.Add((ushort)data.ReadShort());
             }
         }
 
@@ -557,6 +570,10 @@ namespace Fenbemex{
                             yield break;
                         }
                     }
+                    // The other download has ended without leaving a texture, so stop waiting.
+                    if (!thiz.wwwDic.ContainsKey(filepath)) {
+                        yield break;
+                    }
                     yield return new WaitForSeconds(1f);
                 }
             }
@@ -611,9 +628,13 @@ namespace Fenbemex{
                 Directory.CreateDirectory(savePath);
             }
             Debug.Log("保存文件的路径:" + savePath + "/" + imageName);
-            // An empty body is treated as failure, so the file is neither saved nor used.
+            // An empty body is treated as failure, so the file is neither saved nor used, and the
+            // download is no longer counted as running.
             if (www.bytes.Length == 0) {
                 Debug.Log("文件下载失败???");
+                if (thiz != null) {
+                    thiz.wwwDic.Remove(filepath.Replace(".pvr.ccz", ".jpg").Replace(".pkm",".jpg"));
+                }
                 yield break;
             }
             // An existing file is never overwritten.
