@@ -17,7 +17,11 @@ public class MeshFaceReduceCalculation : MonoBehaviour
 		Mesh newMesh = (Mesh)UnityEngine.Object.Instantiate(originMesh);
 		newMesh = ReduceFaceCalculation(newMesh,1 - v);
 		
+		//上一次减面得到的mesh不再使用，释放掉
+		Mesh oldMesh = GetComponent<MeshFilter>().sharedMesh;
 		GetComponent<MeshFilter>().mesh = newMesh;
+		if (oldMesh != originMesh)
+			Destroy(oldMesh);
 	}
 
 	public Mesh ReduceFaceCalculation(Mesh mesh, float restPercent = 0.1f)
@@ -118,7 +122,8 @@ public class MeshFaceReduceCalculation : MonoBehaviour
 		{
 			Pos.Add(rhVertices[i].position);
 			pos.Add(rhVertices[i].id);
-			uv.Add(newUV[rhVertices[i].id]);
+			if (newUV.Count > 0)
+				uv.Add(newUV[rhVertices[i].id]);
 			
 			Vector3 n = Vector3.zero;
 			int mi = rhVertices[i].face.Count;
@@ -126,7 +131,8 @@ public class MeshFaceReduceCalculation : MonoBehaviour
 			{
 				n += rhVertices[i].face[j].normal;
 			}
-			n /= mi;
+			if (mi > 0)
+				n /= mi;
 			Nor.Add(n);
 		}
 		
