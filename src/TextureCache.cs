@@ -66,9 +66,9 @@ public class TextureCache
             else
             {
                 //判断Md5
-                string md5Key = DES.GetMD5(System.Text.Encoding.UTF8.GetString(bytes));
-                // The key is the MD5 of the bytes read as UTF-8 text, so equal byte arrays share
-                // one texture.
+                string md5Key = DES.GetMD5(Convert.ToBase64String(bytes));
+                // The key is the MD5 of the bytes written as Base64 text, so equal byte arrays
+                // share one texture and different ones never do.
                 if (m_textureCacheDic.ContainsKey(md5Key))
                 {
                     return m_textureCacheDic[md5Key];
@@ -192,6 +192,9 @@ public class TextureCache
             byte[] textureBytes = new byte[fileStream.Length];
 
             fileStream.Read(textureBytes, 0, (int)fileStream.Length);
+            fileStream.Close();
+            fileStream.Dispose();
+            fileStream = null;
 			//解压 移除前16个byte
 			int startIndex = 16;
 			// A file shorter than 16 bytes makes this length negative and throws.
@@ -212,9 +215,6 @@ public class TextureCache
 			Texture2D tex = new Texture2D(raw_w,raw_h,TextureFormat.PVRTC_RGB2, false, true);
 			tex.LoadRawTextureData(rawData);
 			tex.Apply();
-            fileStream.Close();
-            fileStream.Dispose();
-            fileStream = null;
 			//缓存贴图
 			m_textureCacheDic.Add(path,tex);
 			if(!m_modelTextureDic.ContainsKey(assetNo)){
@@ -261,6 +261,9 @@ public class TextureCache
 			byte[] textureBytes = new byte[fileStream.Length];
 
 			fileStream.Read(textureBytes, 0, (int)fileStream.Length);
+			fileStream.Close();
+			fileStream.Dispose();
+			fileStream = null;
 
 			//前16个byte是PKM格式专属的头文件内容, 排除头文件
 			//后面是标准ETC1图片的压缩纹理数据
@@ -283,9 +286,6 @@ public class TextureCache
 
 			tex.LoadRawTextureData(pkmRawData);
 			tex.Apply();
-			fileStream.Close();
-			fileStream.Dispose();
-			fileStream = null;
 			//缓存贴图
 			m_textureCacheDic.Add(path,tex);
 			if(!m_modelTextureDic.ContainsKey(assetNo)){
