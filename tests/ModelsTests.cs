@@ -87,6 +87,10 @@ public class ModelsTests
 		Assert.Equal(new[] { 20, 4 }, mams.Select(m => m.vertexs.Length));
 		GameObject frame = analyzer.GenerateGameObject(mams[0]), wood = analyzer.GenerateGameObject(mams[1]);
 		Assert.Equal(12, frame.GetComponent<MeshFilter>().mesh.triangles.Length / 3 + wood.GetComponent<MeshFilter>().mesh.triangles.Length / 3);
+		ObjFormatAnalyzer obj = new ObjFormatAnalyzer();
+		obj.Analyze(analyzer.GetOBJ());
+		Assert.Equal((24, 12), (obj.GroupList[0].VertexArr.Count, obj.GroupList[0].FaceArr.Length));
+		Assert.Equal(mams[1].vertexs[0].x, obj.GroupList[0].VertexArr[20].X);
 		Assert.True(Program.Run(30, () => logs.Any(l => l.StartsWith("替换纹理:"))), string.Join("\n", logs));
 		Material frameMat = frame.GetComponent<MeshRenderer>().material, woodMat = wood.GetComponent<MeshRenderer>().material;
 		Assert.Equal(new Color(0x8b / 255f, 0x5a / 255f, 0x2b / 255f, 1), frameMat.color);
@@ -104,9 +108,11 @@ public class ModelsTests
 		byte[] glass = Chunk(2, Chunk(24, "glass"u8.ToArray()), Chunk(21, BitConverter.GetBytes(0xff00)), Chunk(23, Floats(0.5f)));
 		byte[] huge = Chunk(1, Chunk(11, new byte[65536 * 12]), Chunk(13, Shorts(0, 1, 2)));
 		byte[] plain = Chunk(1, Chunk(14, "none"u8.ToArray()), Chunk(11, Floats(0, 0, 0, 1, 0, 0, 0, 1, 0)), Chunk(13, Shorts(0, 1, 2)));
-		SelfDefinedObjFormatAnalyzer analyzer = Parse("item2", square.Concat(glass).Concat(huge).Concat(plain).ToArray());
+		byte[] big = Chunk(1, Chunk(11, new byte[40000 * 12]), Chunk(13, Shorts(0, 1, 39999)));
+		SelfDefinedObjFormatAnalyzer analyzer = Parse("item2", square.Concat(glass).Concat(huge).Concat(plain).Concat(big).ToArray());
 		List<MeshAndMaterial> mams = analyzer.GetResult();
-		Assert.Equal(2, mams.Count);
+		Assert.Equal(3, mams.Count);
+		Assert.Equal(new[] { 0, 1, 39999 }, mams[2].triangles);
 		Assert.Contains("未识别的chunk id：99", logs);
 		Assert.Contains("BUG:模型顶点数超过65535", logs);
 		Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 0, 0, 0 }, mams[0].triangles);
@@ -186,10 +192,18 @@ public class ModelsTests
 		grid.AddComponent<MeshFilter>().mesh = Grid(30);
 		MeshFaceReduceCalculation reduce = grid.AddComponent<MeshFaceReduceCalculation>();
 		reduce.OnSliderValueChange(0.5f);
-		Assert.Equal(600, grid.GetComponent<MeshFilter>().mesh.vertices.Length);
+		Mesh first = grid.GetComponent<MeshFilter>().mesh;
+		Assert.Equal(600, first.vertices.Length);
 		Assert.Contains("模型顶点数(900)降为(600)", logs);
+		reduce.OnSliderValueChange(0f);
+		Engine.Step(0.01f);
+		Assert.False(first);
+		Assert.True(grid.GetComponent<MeshFilter>().mesh);
 		Mesh small = Grid(20);
 		Assert.Same(small, reduce.ReduceFaceCalculation(small));
+		Mesh bare = Grid(25);
+		bare.uv = new Vector2[0];
+		Assert.Equal(600, reduce.ReduceFaceCalculation(bare).vertices.Length);
 
 		GameObject parent = new GameObject("parent", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombineMeshFunction));
 		for (int i = 0; i < 2; i++) {
