@@ -440,7 +440,7 @@ public class UILogic : MonoBehaviour {
 		{
 			UIImageMoveTo("immidiatly",transform.Find("tr/Node_Mode_New").GetComponent<Image>(),new Vector2(250,0),new Vector2(0,0),0.5f);
 			float time = (transform.Find("tr/Node_Mode_New").GetComponent<RectTransform>().anchoredPosition.x/250f)*0.5f;
-			StartCoroutine(DelayShowBtnModeNewArrow(time));
+			StartCoroutine("DelayShowBtnModeNewArrow",time);
 		}
 		else
 		{
@@ -849,7 +849,7 @@ public class UILogic : MonoBehaviour {
 		white.CrossFadeAlpha(0,0.2f,true);
 		yield return new WaitForSeconds(0.2f);
 		loadingCover.gameObject.SetActive(false);
-		white.color = new Color(white.color.r,white.color.g,white.color.b,1);
+		white.CrossFadeAlpha(1,0,true);
 		PopupManager.ShowWindow("RenderWindow");
 	}
 
@@ -917,7 +917,7 @@ public class UILogic : MonoBehaviour {
 		}
 		if(shrink1)
 		{
-			OnButtonClick_openMode(btn_mode.gameObject);
+			OnButtonClick_openMode2(btn_mode.gameObject);
 			shrink1 = false;
 		}
 		if(shrink2)

@@ -168,6 +168,15 @@ namespace UnityEngine
 			return c;
 		}
 
+		// Started by name, so StopCoroutine(methodName) can stop it.
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			Coroutine c = StartCoroutine((IEnumerator)m.Invoke(this, new[] { value }));
+			c.name = methodName;
+			return c;
+		}
+
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null)
@@ -179,9 +188,10 @@ namespace UnityEngine
 			Engine.coroutines.ForEach(c => c.done |= c.owner == this && c.routine == routine);
 		}
 
-		// Unity stops by name only the coroutines started by name, which nothing here does.
+		// Unity stops by name only the coroutines started by name.
 		public void StopCoroutine(string methodName)
 		{
+			Engine.coroutines.ForEach(c => c.done |= c.owner == this && c.name == methodName);
 		}
 
 		public void StopAllCoroutines()
@@ -224,6 +234,7 @@ namespace UnityEngine
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator routine;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal string name;
 		internal bool done;
 		object wait;
 		float until;
