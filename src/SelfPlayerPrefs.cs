@@ -43,7 +43,7 @@ public class SelfPlayerPrefs
     {
         // Each call creates a new Java class proxy and works only on Android with that activity
         // class present.
-        AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
+        using AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
         cs.CallStatic("setStringForKey", key, value);
     }
 
@@ -54,7 +54,7 @@ public class SelfPlayerPrefs
     /// <returns>字符串值</returns>
     public string GetString(string key)
     {
-        AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
+        using AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
         // The result comes straight from the Java side; callers compare it to string.Empty to
         // detect a missing key.
         return cs.CallStatic<string>("getStringForKey", key);
@@ -67,7 +67,7 @@ public class SelfPlayerPrefs
     /// <param name="value">整数值</param>
     public void SetInt(string key, int value)
     {
-        AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
+        using AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
         cs.CallStatic("setIntForKey", key, value);
     }
 
@@ -78,7 +78,7 @@ public class SelfPlayerPrefs
     /// <returns>返回整数值</returns>
     public int GetInt(string key)
     {
-        AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
+        using AndroidJavaClass cs = new AndroidJavaClass("com.cytevio.cy.jz.u3d.U3dActivity");
         return cs.CallStatic<int>("getIntForKey", key);
     }
 
