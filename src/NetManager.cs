@@ -18,9 +18,11 @@ public class NetManager : UnityEngine.MonoBehaviour
     {
 		byte[] datas = new byte[System.Runtime.InteropServices.Marshal.SizeOf(obj)];
 
-		IntPtr buffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(datas, 0);
+		System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(datas, System.Runtime.InteropServices.GCHandleType.Pinned);
+		IntPtr buffer = handle.AddrOfPinnedObject();
 		//将obj结构体拷贝到分配好的内存空间
-		System.Runtime.InteropServices.Marshal.StructureToPtr(obj, buffer, true);
+		System.Runtime.InteropServices.Marshal.StructureToPtr(obj, buffer, false);
+		handle.Free();
 		//返回byte数组
 		return datas;
     }
