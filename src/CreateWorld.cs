@@ -1447,10 +1447,10 @@ public class CreateWorld : MonoBehaviour {
 		//模式(2d相机模式和3d相机模式)
 		string raycastLayerMask = "2DBigGround";
 		GameObject cameraGameObject = GameObject.Find ("CameraController/2DEditCamera");
-		if (!cameraGameObject.activeSelf) {
+		if (!cameraGameObject) {
 			cameraGameObject = GameObject.Find ("CameraController/Main Camera");
 			raycastLayerMask = "BigGround";
-			if (!cameraGameObject.activeSelf) {
+			if (!cameraGameObject) {
 				return;
 			}
 		}

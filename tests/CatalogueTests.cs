@@ -173,6 +173,21 @@ public class CatalogueTests
 	}
 
 	[Fact]
+	public void ApplyInThe3DViewPlacesTheItem()
+	{
+		OpenCatalogue();
+		Engine.Click(Scene.Find("Canvas/tr/Btn_2Dor3D"));
+		Scene.Step(1);
+		Pick("category1", "我的收藏");
+		Engine.Click(Items()[0].gameObject);
+		Scene.Step(0.1f);
+		Engine.Click(Window("ItemDetailWindow").Find("btn_apply").gameObject);
+		Assert.True(Program.Run(30, () => Pieces().Length == 3));
+		Assert.Equal(Sofa, Pieces().Single(f => f.ID != "m1" && f.ID != "m2").ItemNo);
+		Scene.NoExceptions();
+	}
+
+	[Fact]
 	public void ReplaceJumpsToThePiecesCategoriesAndSwapsItInPlace()
 	{
 		Scene.LoadSample();
