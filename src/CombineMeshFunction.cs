@@ -3,7 +3,7 @@ using UnityEngine;
 public class CombineMeshFunction : MonoBehaviour
 {
     /// <summary>
-    /// Merges all child meshes, world-space, into this object's MeshFilter, one submesh each.
+    /// Merges all child meshes, in this object's space, into this object's MeshFilter, one submesh each.
     /// Materials line up by index only if every MeshFilter has a MeshRenderer.
     /// </summary>
     void Start()
@@ -24,7 +24,7 @@ public class CombineMeshFunction : MonoBehaviour
         for (int i = 0; i < meshFilters.Length; i++)
         {
             combine[i].mesh = meshFilters[i].mesh;
-            combine[i].transform = meshFilters[i].transform.localToWorldMatrix;
+            combine[i].transform = transform.worldToLocalMatrix * meshFilters[i].transform.localToWorldMatrix;
             meshFilters[i].gameObject.SetActive(false);
         }
 

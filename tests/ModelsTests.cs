@@ -207,6 +207,16 @@ public class ModelsTests
 		Assert.Equal(new Vector3(12, 2, 0), merged.vertices[12]);
 		Assert.True(parent.activeSelf);
 		Assert.False(parent.transform.GetChild(0).gameObject.activeSelf);
+
+		// Away from the origin and scaled, the merged mesh is in the object's own space.
+		GameObject moved = new GameObject("moved", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombineMeshFunction));
+		GameObject only = new GameObject("part", typeof(MeshFilter), typeof(MeshRenderer));
+		only.transform.parent = moved.transform;
+		only.GetComponent<MeshFilter>().mesh = Grid(2);
+		moved.transform.position = new Vector3(5, 0, 0);
+		moved.transform.localScale = new Vector3(2, 2, 2);
+		Engine.Step(0.01f);
+		Assert.Equal(new Vector3(1, 1, 0), moved.GetComponent<MeshFilter>().mesh.vertices[3]);
 	}
 
 	static Mesh Grid(int n)
