@@ -2237,9 +2237,9 @@ public class CreateWorld : MonoBehaviour {
 		Vector3 avgPos = (startPos + endPos) / 2;
 		boxObj.transform.position = avgPos;
 
-		// Acos gives 0–180°, the unsigned angle between the wall and +x, used as the yaw of the
-		// collider box.
-		float angleOfWall = Mathf.Acos (Vector3.Dot ((endPos - startPos).normalized, Vector3.right));
+		// The signed angle from +x to the wall, used as the yaw of the collider box. A positive yaw
+		// turns +x towards -z, hence the negated z.
+		float angleOfWall = Mathf.Atan2 (-(endPos - startPos).z, (endPos - startPos).x);
 		float degreeOfWall = angleOfWall * 180 / Mathf.PI;
 		boxObj.transform.rotation = Quaternion.Euler (new Vector3 (0, degreeOfWall, 0));
 

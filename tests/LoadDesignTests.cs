@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +23,23 @@ public class LoadDesignTests
 		Assert.Equal(2f, sofa.transform.position.x, 2);
 		Assert.Equal(-2.2f, sofa.transform.position.z, 2);
 		Assert.NotNull(sofa.transform.Find("2D").GetComponent<SpriteRenderer>().sprite);
+	}
+
+	[Fact]
+	public void ADiagonalWallsColliderLiesAlongTheWall()
+	{
+		// The sample with its first corner moved, so that wall w6 runs from (0, 300) to (100, 0).
+		Scene.Load(Program.SampleDesign);
+		JsonNode design = JsonNode.Parse(File.ReadAllText(Path.Combine(Program.Server.DataFolder, "designs", Program.SampleDesign + ".json")));
+		design["corners"][0]["x"] = 100;
+		design["rooms"][0]["points"][0]["x"] = 100;
+		Program.Server.Saved[Program.SampleDesign] = DES.Encrypt(design.ToJsonString());
+		Assert.True(Program.Run(120, Program.Loaded));
+		// A ray from 1 m inside the room, square to the wall, meets its inner face 0.9 m on.
+		Vector3 inward = new Vector3(3, 0, -1).normalized;
+		RaycastHit hit;
+		Assert.True(Physics.Raycast(new Ray(new Vector3(0.25f, 1, -2.25f) + inward, -inward), out hit, 2, LayerMask.GetMask("Wall")));
+		Assert.Equal(0.9f, hit.distance, 2);
 	}
 
 	[Fact]
