@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using LitJson;
 using UnityEngine;
@@ -214,7 +215,7 @@ public class CreateWorld : MonoBehaviour {
 
 			// Overall progress is 30% downloads plus 70% created furniture. For example, 2 of 4
 			// downloads done (0.5) and 3 of 10 pieces created gives 0.15 + 0.21 = 0.36.
-			secondLoadingProgress = (secondLoadingProgress * 0.3f) + ((nowLoadingFurnitureNum * 0.7f)/maxLoadingFurnitureNum);
+			secondLoadingProgress = (secondLoadingProgress * 0.3f) + (maxLoadingFurnitureNum > 0 ? (nowLoadingFurnitureNum * 0.7f)/maxLoadingFurnitureNum : 0);
 
 
 			gapWWW = secondLoadingProgress;
@@ -390,8 +391,9 @@ public class CreateWorld : MonoBehaviour {
 				if (!isFind) {
 					// Pieces added in this session have no entry yet, so one is built with the
 					// same fields and units as the update branch above.
-					string jsonTemp = "{\"name\":\"" + ft.ID + "\",\"scaleX\":"+ (height / bounds.x * 100f) +",\"scaleY\":"+ (width / bounds.y * 100f) +",\"scaleZ\":"+ (length / bounds.z * 100f) +",\"height\":"+ (length * 100f) +",\"roomName\":\"" + ft.roomName + "\",\"width\":"+ (height * 100f) +",\"length\":"+ (width * 100f) +",\"mirror\":"+ (go.transform.localScale.x > 0 ? 0 : 1) +",\"y\":"+ (-go.transform.position.z * 100) +",\"x\":"+ (go.transform.position.x * 100) +",\"itemNo\":\"" + ft.ItemNo + "\",\"z\":"+ ((go.transform.position.y - groundoffsetY)* 100) +",\"rotationZ\":"+ rotationY +"}";
+					string jsonTemp = "{\"name\":\"" + ft.ID + "\",\"scaleX\":"+ (height / bounds.x * 100f).ToString (CultureInfo.InvariantCulture) +",\"scaleY\":"+ (width / bounds.y * 100f).ToString (CultureInfo.InvariantCulture) +",\"scaleZ\":"+ (length / bounds.z * 100f).ToString (CultureInfo.InvariantCulture) +",\"height\":"+ (length * 100f).ToString (CultureInfo.InvariantCulture) +",\"roomName\":\"\",\"width\":"+ (height * 100f).ToString (CultureInfo.InvariantCulture) +",\"length\":"+ (width * 100f).ToString (CultureInfo.InvariantCulture) +",\"mirror\":"+ (go.transform.localScale.x > 0 ? 0 : 1) +",\"y\":"+ (-go.transform.position.z * 100).ToString (CultureInfo.InvariantCulture) +",\"x\":"+ (go.transform.position.x * 100).ToString (CultureInfo.InvariantCulture) +",\"itemNo\":\"" + ft.ItemNo + "\",\"z\":"+ ((go.transform.position.y - groundoffsetY)* 100).ToString (CultureInfo.InvariantCulture) +",\"rotationZ\":"+ rotationY.ToString (CultureInfo.InvariantCulture) +"}";
 					var cdata = SimpleJSON.JSON.Parse (jsonTemp);
+					cdata ["roomName"] = ft.roomName;
 					arrayData.Add (cdata);
 				}
 			}
@@ -1097,6 +1099,7 @@ public class CreateWorld : MonoBehaviour {
 							//世界已刷新时放弃创建
 							if (threadWorldTimes != nowRefreshWorldTimes) {
 								Debug.Log ("世界已经改变，线程加载完，不再创建对象");
+								Destroy (go);
 								return;
 							}
 
@@ -2514,14 +2517,14 @@ public class CreateWorld : MonoBehaviour {
 			if (Mathf.Abs (v1Temp.x) < 0.001f) {
 				v1Temp.x = 0;
 			}
-			if (Mathf.Abs (v1Temp.y) < 0.001f) {
-				v1Temp.y = 0;
+			if (Mathf.Abs (v1Temp.z) < 0.001f) {
+				v1Temp.z = 0;
 			}
 			if (Mathf.Abs (otherWallDir.x) < 0.001f) {
 				otherWallDir.x = 0;
 			}
-			if (Mathf.Abs (otherWallDir.y) < 0.001f) {
-				otherWallDir.y = 0;
+			if (Mathf.Abs (otherWallDir.z) < 0.001f) {
+				otherWallDir.z = 0;
 			}
 
 
@@ -2583,14 +2586,14 @@ public class CreateWorld : MonoBehaviour {
 			if (Mathf.Abs (v1Temp.x) < 0.001f) {
 				v1Temp.x = 0;
 			}
-			if (Mathf.Abs (v1Temp.y) < 0.001f) {
-				v1Temp.y = 0;
+			if (Mathf.Abs (v1Temp.z) < 0.001f) {
+				v1Temp.z = 0;
 			}
 			if (Mathf.Abs (otherWallDir.x) < 0.001f) {
 				otherWallDir.x = 0;
 			}
-			if (Mathf.Abs (otherWallDir.y) < 0.001f) {
-				otherWallDir.y = 0;
+			if (Mathf.Abs (otherWallDir.z) < 0.001f) {
+				otherWallDir.z = 0;
 			}
 				
 			if (findStopWalls.Count == 1) {
@@ -2939,7 +2942,8 @@ public class CreateWorld : MonoBehaviour {
 		}
 
 		// A request for a URL already in flight waits until the first download has written the
-		// file to the cache, checking once a second, and then reads it from disk.
+		// file to the cache, checking once a second, and then reads it from disk. It gives up
+		// when that download has ended without leaving the file.
 		if (wwwDic.ContainsKey (filepath)) {
 			//等待正在进行的下载完成
 			while (true) {
@@ -2951,7 +2955,7 @@ public class CreateWorld : MonoBehaviour {
                     path1 = path.Replace(".jpg", ".pkm");
                 }
                 if (File.Exists (path) || File.Exists(path1)) {
-					FileStream fsQ = new FileStream (path, FileMode.Open, FileAccess.Read);
+					FileStream fsQ = new FileStream (File.Exists (path) ? path : path1, FileMode.Open, FileAccess.Read);
 					byte[] mybyte = new byte[fsQ.Length];
 					fsQ.Read (mybyte, 0, (int)fsQ.Length);
 
@@ -2961,6 +2965,9 @@ public class CreateWorld : MonoBehaviour {
 					fsQ.Dispose ();
 					fsQ = null;
 					mybyte = null;
+					yield break;
+				}
+				if (!wwwDic.ContainsKey (filepath)) {
 					yield break;
 				}
 				yield return new WaitForSeconds (1f);
@@ -3015,6 +3022,7 @@ public class CreateWorld : MonoBehaviour {
 			
 			wwwDic.Remove (filepath);
 		}
+		www.Dispose ();
 	}
 
 	//凸包检测[根据墙角和墙体求出所有闭合多边形]

@@ -27,6 +27,12 @@ namespace UnityEngine
 			}));
 		}
 
+		// Releases the downloaded data.
+		public void Dispose()
+		{
+			bytes = new byte[0];
+		}
+
 		private static async Task<byte[]> Fetch(string url)
 		{
 			if (url.StartsWith("file://"))
