@@ -334,7 +334,7 @@ public class UILogic : MonoBehaviour {
 		{
 			if(m_tweener_dic[image].IsActive())
 			{
-				if((string)m_tweener_dic[image].id == id)
+				if((string)m_tweener_dic[image].id == id && id != "immidiatly")
 				{
 					return;
 				}

@@ -64,6 +64,14 @@ public class ViewsTests
 		Assert.True(canvas.Find("tr/Btn_Render").gameObject.activeSelf);
 		Assert.False(canvas.Find("tr/Btn_Furniture").gameObject.activeSelf);
 		Assert.Equal(new[] { 1f }, Lights());
+		// The mode panel starts shown: opened, closed, then opened and closed again before it has slid in.
+		RectTransform modes = canvas.Find("tr/Node_Mode_New").GetComponent<RectTransform>();
+		Click("tr/Btn_Mode_New");
+		Click("tr/Btn_Mode_New");
+		Engine.Click(canvas.Find("tr/Btn_Mode_New").gameObject);
+		Scene.Step(0.2f);
+		Click("tr/Btn_Mode_New");
+		Assert.Equal(250, modes.anchoredPosition.x);
 
 		Click("tr/Node_Mode_New/ToggleGroup/Toggle2");
 		Transform walker = cc.Find("FPSController");
