@@ -595,6 +595,7 @@ namespace Fenbemex{
                         thiz.wwwDic.Remove(filepath);
                         Debug.Log("没有找到" + ext + "格式的图片(路径:" + specialFilePath + ")");
                     }
+                    specialWWW.Dispose();
                 } else if (specialWWW.isDone) {
                     // Success hands off to the saver and skips the .jpg download.
                     StartCoroutine(DownloadSelfTextureSuccess(specialWWW, specialFilePath, mtl));
@@ -615,6 +616,7 @@ namespace Fenbemex{
                     thiz.wwwDic.Remove(filepath);
                     Debug.Log("没有找到jpg格式的图片(路径:" + filepath + ")");
                 }
+                www.Dispose();
             } else if (www.isDone) {
                 StartCoroutine(DownloadSelfTextureSuccess(www, filepath, mtl));
             }
@@ -635,6 +637,7 @@ namespace Fenbemex{
                 if (thiz != null) {
                     thiz.wwwDic.Remove(filepath.Replace(".pvr.ccz", ".jpg").Replace(".pkm",".jpg"));
                 }
+                www.Dispose();
                 yield break;
             }
             // An existing file is never overwritten.
@@ -657,6 +660,7 @@ namespace Fenbemex{
                 filepath = filepath.Replace(".pvr.ccz", ".jpg").Replace(".pkm",".jpg");
                 thiz.wwwDic.Remove(filepath);
             }
+            www.Dispose();
         }
     }
 }
